@@ -147,7 +147,7 @@ namespace LANNOLOR.HazardMapping.Engine
                 lastIndex = _MakeDynamicItems(builder, lastIndex, surface);
                 string outputFileName = System.IO.Path.GetFileNameWithoutExtension(_pfsConfigurationFile.OutputFile);
                 string outputFilePath = System.IO.Path.GetDirectoryName(_pfsConfigurationFile.OutputFile);
-                outputFileName = outputFilePath + "\\" + outputFileName + "_dynamic" + System.IO.Path.GetExtension(_pfsConfigurationFile.OutputFile);
+                outputFileName = System.IO.Path.Combine(outputFilePath, outputFileName + "_dynamic" + System.IO.Path.GetExtension(_pfsConfigurationFile.OutputFile));
                 if (lastIndex > 1)
                 {
                     builder.CreateFile(outputFileName);
@@ -349,7 +349,7 @@ namespace LANNOLOR.HazardMapping.Engine
                 lastIndex = _MakeDynamicItems(builder, lastIndex, surface);
                 string outputFileName = System.IO.Path.GetFileNameWithoutExtension(_pfsConfigurationFile.OutputFile);
                 string outputFilePath = System.IO.Path.GetDirectoryName(_pfsConfigurationFile.OutputFile);
-                outputFileName = outputFilePath + "\\" + outputFileName + "_dynamic" + System.IO.Path.GetExtension(_pfsConfigurationFile.OutputFile);
+                outputFileName = System.IO.Path.Combine(outputFilePath, outputFileName + "_dynamic" + System.IO.Path.GetExtension(_pfsConfigurationFile.OutputFile));
                 DfsuFile output = builder.CreateFile(outputFileName);
 
                 DfsuBuilder builder2 = DfsuBuilder.Create(DfsuFileType.Dfsu2D);
