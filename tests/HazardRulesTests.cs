@@ -22,16 +22,10 @@ namespace LANNOLOR.FloodMapping.Engine.Tests
             Assert.Equal(expected, formula.GetHazard(velocity, depth), 5);
         }
 
+        // the Tabular look-up, a value below the table among them, is the grid job's
         [Fact]
-        public void TablesLookUpTheHazard()
+        public void VxHTableLooksUpTheHazard()
         {
-            using (Workspace workspace = new Workspace())
-            {
-                HazardComputationFormula tabular = new HazardComputationFormula(HazardComputationMethod.Tabular,
-                    new VelocityDepthHazardTable(workspace.Load().HazardData, VelocityDepthTableType.VelocityDepthHazard));
-                Assert.Equal(2f, tabular.GetHazard(1.5f, 0.7f));
-                Assert.Equal(-1f, tabular.GetHazard(1f, 0.05f));
-            }
             DataTable vxh = new DataTable();
             vxh.Columns.Add();
             vxh.Columns.Add();
