@@ -97,6 +97,25 @@ namespace LANNOLOR.FloodMapping.Engine.Tests
         }
 
         [Fact]
+        public void GridItemsAreTakenByTheirQuantity()
+        {
+            using (Workspace workspace = new Workspace())
+            {
+                // a water level is the surface, not the depth
+                MakeGrid(Path.Combine(workspace.Folder, "result.dfs2"), (eumItem.eumIWaterDepth, Depth), (eumItem.eumIuVelocity, U),
+                    (eumItem.eumIvVelocity, V), (eumItem.eumIWaterLevel, Surface));
+                Analysis(workspace).ExecuteDFS2Analysis();
+                Assert.Equal(Hazard[2], Read(DfsFileFactory.Dfs2FileOpen(Path.Combine(workspace.Folder, "hazard_maps_dynamic.dfs2"), null), 1, 2));
+                Assert.Equal(new[] { 2f, 1.5f, 1f, D }, Read(DfsFileFactory.Dfs2FileOpen(Path.Combine(workspace.Folder, "hazard_maps.dfs2"), null), 7, 0));
+
+                // without a surface item, the maps that don't need it are made
+                MakeGrid(Path.Combine(workspace.Folder, "result.dfs2"), (eumItem.eumIWaterDepth, Depth), (eumItem.eumIuVelocity, U), (eumItem.eumIvVelocity, V));
+                Analysis(workspace, "Output_Surface = 'Max'", "Output_Surface = ''").ExecuteDFS2Analysis();
+                Assert.DoesNotContain(workspace.Messages, message => message.StartsWith("MESSAG Input file load error"));
+            }
+        }
+
+        [Fact]
         public void MeshResultMapsToDynamicAndStaticMaps()
         {
             using (Workspace workspace = new Workspace())
@@ -113,11 +132,11 @@ namespace LANNOLOR.FloodMapping.Engine.Tests
                     Assert.Equal(Hazard[step][..3], dynamicMap.ReadItemTimeStep(1, step).Data);
                     Assert.Equal(Speed[step][..3], dynamicMap.ReadItemTimeStep(2, step).Data);
                 }
-                // the time to peak is in hours; the mesh's duration counts the time steps over the threshold
+                // the time to peak and the duration are in hours
                 DfsuFile staticMap = DfsFileFactory.DfsuFileOpen(Path.Combine(workspace.Folder, "hazard_maps.dfsu"));
                 Assert.Equal(new[] { 3f, 2f, 1f }, staticMap.ReadItemTimeStep(1, 0).Data);
                 Assert.Equal(new[] { 0.5f, 0.5f, 0f }, staticMap.ReadItemTimeStep(2, 0).Data);
-                Assert.Equal(new[] { 2f, 1f, D }, staticMap.ReadItemTimeStep(3, 0).Data);
+                Assert.Equal(new[] { 1f, 0.5f, D }, staticMap.ReadItemTimeStep(3, 0).Data);
             }
         }
 

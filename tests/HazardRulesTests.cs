@@ -47,14 +47,14 @@ namespace LANNOLOR.FloodMapping.Engine.Tests
                 NoValue = noValue, StartTreshold = 0.3f, PeakTreshold = 0.01f, DurationTreshold = 1f
             };
             variable.DataSize = 1;
-            float[] values = { 0.5f, 0.7f, 2f, 2.005f, noValue, 0.1f };
+            float[] values = { 0.5f, 0.7f, 0.9f, 2f, 2.005f, noValue, 0.1f };
             for (int step = 0; step < values.Length; step++)
                 variable.ProcessStep(new[] { values[step] }, step, 1);
 
             Assert.Equal(0.1f, variable.MinValue[0]);
             Assert.Equal(2f, variable.MaxValue[0]);      // 2.005 is within the peak threshold
-            Assert.Equal(2f, variable.TimeToPeak[0]);
-            Assert.Equal(2f, variable.TimeToStart[0]);   // 0.7 is within the start threshold
+            Assert.Equal(3f, variable.TimeToPeak[0]);
+            Assert.Equal(2f, variable.TimeToStart[0]);   // 0.7 is within the start threshold of 0.5, 0.9 is not
             Assert.Equal(2f, variable.Duration[0]);      // 2 and 2.005 over the duration threshold
         }
     }

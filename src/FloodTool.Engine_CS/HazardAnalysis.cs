@@ -116,7 +116,9 @@ namespace LANNOLOR.HazardMapping.Engine
                 if(_velocityIndex < 0 && (_velocityUIndex < 0 || _velocityVIndex < 0))
                     throw new Exception(Engine.Properties.Resources.Error_velocity);
 
-                IDfsItemData surfaceElevations = input.ReadItemTimeStep(_surfaceElevationIndex + 1, 0);
+                IDfsItemData surfaceElevations = null;
+                if (surface.IsProcessed)
+                    surfaceElevations = input.ReadItemTimeStep(_surfaceElevationIndex + 1, 0);
                 IDfsStaticItem staticItem = input.ReadStaticItemNext() as IDfsStaticItem;
                 DfsFactory factory = new DfsFactory();
                 hazard.DataSize = waterDepth.Data.Length;
@@ -131,7 +133,8 @@ namespace LANNOLOR.HazardMapping.Engine
                     velocity.VariableEumQuality = (input.ItemInfo[_velocityUIndex] as IDfsSimpleItemInfo).Quantity;
                 else
                     velocity.VariableEumQuality = (input.ItemInfo[_velocityIndex] as IDfsSimpleItemInfo).Quantity;
-                surface.VariableEumQuality = (input.ItemInfo[_surfaceElevationIndex] as IDfsSimpleItemInfo).Quantity;
+                if (surface.IsProcessed)
+                    surface.VariableEumQuality = (input.ItemInfo[_surfaceElevationIndex] as IDfsSimpleItemInfo).Quantity;
                 depth.VariableEumQuality = (input.ItemInfo[_waterLevelIndex] as IDfsSimpleItemInfo).Quantity;
                 Dfs2Builder builder = Dfs2Builder.Create("Hazardmaps Dynamic", "FloodTool", 0);
                 builder.SetDataType(1);
@@ -204,7 +207,8 @@ namespace LANNOLOR.HazardMapping.Engine
                         input.ReadItemTimeStep(velocitiesU, i);
                         input.ReadItemTimeStep(velocitiesV, i);
                     }
-                    input.ReadItemTimeStep(surfaceElevations, i);
+                    if (surface.IsProcessed)
+                        input.ReadItemTimeStep(surfaceElevations, i);
                     SingletonLogger.Instance.Info(String.Format("PROGRE {0}", i + 1));
                     float[] Velocitiesdata = new float[waterDepth.Data.Length];
                     if (velocities != null)
@@ -368,7 +372,7 @@ namespace LANNOLOR.HazardMapping.Engine
                 firstIndex = _MakeStaticItems(builder2, firstIndex, surface);
                 DfsuFile staticOutput = builder2.CreateFile(_pfsConfigurationFile.OutputFile);
 
-                double timeStepDuration = 1; // time in hours
+                double timeStepDuration = input.TimeStepInSeconds / 3600; // time in hours
                 DateTime[] dateTimes = DfsuUtil.GetDateTimes(input);
                 for (int i = 0; i < input.NumberOfTimeSteps; i++)
                 {
@@ -572,7 +576,7 @@ namespace LANNOLOR.HazardMapping.Engine
                 if ((inputFile.ItemInfo[i] as IDfsSimpleItemInfo).Quantity.Item == eumItem.eumIFlowVelocity)
                     _velocityIndex = i;
                 if ((inputFile.ItemInfo[i] as IDfsSimpleItemInfo).Quantity.Item == eumItem.eumIWaterLevel)
-                    _waterLevelIndex = i;
+                    _surfaceElevationIndex = i;
                 if ((inputFile.ItemInfo[i] as IDfsSimpleItemInfo).Quantity.Item == eumItem.eumIuVelocity)
                     _velocityUIndex = i;
                 if ((inputFile.ItemInfo[i] as IDfsSimpleItemInfo).Quantity.Item == eumItem.eumIWaterDepth)

@@ -263,7 +263,7 @@ namespace LANNOLOR.HazardMapping.Engine
                         if (_currentValue[i] > (_maxValue[i] + PeakTreshold))
                             _maxValue[i] = _currentValue[i];
                     if (_processMin || _processTimeToStart || _processDuration)
-                        if (_currentValue[i] < (_minValue[i] + StartTreshold))
+                        if (_currentValue[i] < (_minValue[i] - StartTreshold))
                             _minValue[i] = _currentValue[i];
                 }
             }
