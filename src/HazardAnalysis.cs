@@ -10,7 +10,7 @@ namespace LANNOLOR.HazardMapping.Engine
     internal class HazardAnalysis
     {
         private int _velocityIndex = -1;
-        private int _waterLevelIndex = -1;
+        private int _waterDepthIndex = -1;
         private int _surfaceElevationIndex = -1;
         private int _velocityUIndex = -1;
         private int _velocityVIndex = -1;
@@ -100,9 +100,9 @@ namespace LANNOLOR.HazardMapping.Engine
                 Dfs2File dynamicOutput = null;
                 Dfs2File staticOutput = null;
                 _SetIndexes(input);
-                if (_waterLevelIndex < 0)
-                    throw new Exception(Engine.Properties.Resources.Error_water_Level);
-                IDfsItemData waterDepth = input.ReadItemTimeStep(_waterLevelIndex + 1, 0);
+                if (_waterDepthIndex < 0)
+                    throw new Exception(Engine.Properties.Resources.Error_water_depth);
+                IDfsItemData waterDepth = input.ReadItemTimeStep(_waterDepthIndex + 1, 0);
                 IDfsItemData velocities = null;
                 IDfsItemData velocitiesU = null;
                 IDfsItemData velocitiesV = null;
@@ -135,7 +135,7 @@ namespace LANNOLOR.HazardMapping.Engine
                     velocity.VariableEumQuality = (input.ItemInfo[_velocityIndex] as IDfsSimpleItemInfo).Quantity;
                 if (surface.IsProcessed)
                     surface.VariableEumQuality = (input.ItemInfo[_surfaceElevationIndex] as IDfsSimpleItemInfo).Quantity;
-                depth.VariableEumQuality = (input.ItemInfo[_waterLevelIndex] as IDfsSimpleItemInfo).Quantity;
+                depth.VariableEumQuality = (input.ItemInfo[_waterDepthIndex] as IDfsSimpleItemInfo).Quantity;
                 Dfs2Builder builder = Dfs2Builder.Create("Hazardmaps Dynamic", "FloodTool", 0);
                 builder.SetDataType(1);
                 builder.DeleteValueFloat = input.FileInfo.DeleteValueFloat;
@@ -290,7 +290,7 @@ namespace LANNOLOR.HazardMapping.Engine
                 _SetIndexes(input);
                 if (hazard.IsProcessed || depth.IsProcessed)
                 {
-                    if (_waterLevelIndex < 0)
+                    if (_waterDepthIndex < 0)
                     {
                         SingletonLogger.Instance.Error("ERROR - Input file did not obtain depth");
                         return;
@@ -313,8 +313,8 @@ namespace LANNOLOR.HazardMapping.Engine
                     }
                 }
                 IDfsItemData waterDepth = null;
-                if (hazard.IsProcessed || depth.IsProcessed || _waterLevelIndex >= 0)
-                    waterDepth = input.ReadItemTimeStep(_waterLevelIndex + 1, 0);
+                if (hazard.IsProcessed || depth.IsProcessed || _waterDepthIndex >= 0)
+                    waterDepth = input.ReadItemTimeStep(_waterDepthIndex + 1, 0);
                 IDfsItemData velocities = null;
                 if (hazard.IsProcessed || velocity.IsProcessed)
                     velocities = input.ReadItemTimeStep(_velocityIndex + 1, 0);
@@ -334,8 +334,8 @@ namespace LANNOLOR.HazardMapping.Engine
                     velocity.VariableEumQuality = (input.ItemInfo[_velocityIndex] as IDfsSimpleItemInfo).Quantity;
                 if (surface.IsProcessed)
                     surface.VariableEumQuality = (input.ItemInfo[_surfaceElevationIndex] as IDfsSimpleItemInfo).Quantity;
-                if (hazard.IsProcessed || depth.IsProcessed || _waterLevelIndex >= 0)
-                    depth.VariableEumQuality = (input.ItemInfo[_waterLevelIndex] as IDfsSimpleItemInfo).Quantity;
+                if (hazard.IsProcessed || depth.IsProcessed || _waterDepthIndex >= 0)
+                    depth.VariableEumQuality = (input.ItemInfo[_waterDepthIndex] as IDfsSimpleItemInfo).Quantity;
 
                 DfsuBuilder builder = DfsuBuilder.Create(DfsuFileType.Dfsu2D);
                 builder.SetProjection(input.Projection);
@@ -580,7 +580,7 @@ namespace LANNOLOR.HazardMapping.Engine
                 if ((inputFile.ItemInfo[i] as IDfsSimpleItemInfo).Quantity.Item == eumItem.eumIuVelocity)
                     _velocityUIndex = i;
                 if ((inputFile.ItemInfo[i] as IDfsSimpleItemInfo).Quantity.Item == eumItem.eumIWaterDepth)
-                    _waterLevelIndex = i;
+                    _waterDepthIndex = i;
                 if ((inputFile.ItemInfo[i] as IDfsSimpleItemInfo).Quantity.Item == eumItem.eumIvVelocity)
                     _velocityVIndex = i;
             }
@@ -595,7 +595,7 @@ namespace LANNOLOR.HazardMapping.Engine
                 if (inputFile.ItemInfo[i].Quantity.Item == eumItem.eumICurrentSpeed)
                     _velocityIndex = i;
                 if (inputFile.ItemInfo[i].Quantity.Item == eumItem.eumIWaterDepth)
-                    _waterLevelIndex = i;
+                    _waterDepthIndex = i;
             }
         }
     }

@@ -147,7 +147,7 @@ namespace LANNOLOR.FloodMapping.Engine.Tests
             {
                 MakeGrid(Path.Combine(workspace.Folder, "result.dfs2"), (eumItem.eumIuVelocity, U), (eumItem.eumIvVelocity, V), (eumItem.eumISurfaceElevation, Surface));
                 Analysis(workspace).ExecuteDFS2Analysis();
-                Assert.Contains("MESSAG Input file load error: " + Resources.Error_water_Level, workspace.Messages);
+                Assert.Contains("MESSAG Input file load error: " + Resources.Error_water_depth, workspace.Messages);
 
                 MakeMesh(Path.Combine(workspace.Folder, "result.dfsu"), (eumItem.eumIWaterDepth, Depth), (eumItem.eumISurfaceElevation, Surface));
                 Analysis(workspace, ".dfs2|", ".dfsu|").ExecuteDFSuAnalysis();
