@@ -18,7 +18,7 @@ namespace LANNOLOR.HazardMapping.Engine
         private float _uK_n_value = .5f;
         private LandUse _dominantLandUse = LandUse.Urban;
         private bool[,] _selectedAnalysis = new bool[4, 6];  //4 analysises: Hazard, Velocity, Dept, SurfaceElevation with 6 results 
-        private float[,] _treshoalds = new float[4, 3]; //thresholds:start,peak,duration; order as Hazard, Velocity, Depth, Surface,
+        private float[,] _thresholds = new float[4, 3]; //thresholds:start,peak,duration; order as Hazard, Velocity, Depth, Surface,
         private HazardComputationMethod _computationMethod;
 
         public bool IsGridBasedResult { get; set; } 
@@ -49,7 +49,7 @@ namespace LANNOLOR.HazardMapping.Engine
         /// threshold array with 2 dimensions: 
         /// the first index corresonding to analaysis order; second index corresonding to properties: start, peak, duration
         /// </summary>
-        public float[,] Treshoalds { get { return _treshoalds; } }
+        public float[,] Thresholds { get { return _thresholds; } }
 
         /// <summary>
         /// the select analysis array with two dimensions:
@@ -246,13 +246,13 @@ namespace LANNOLOR.HazardMapping.Engine
             }
             #endregion
 
-            #region Thersholds                  
-            IntPtr pfsThersholds = PfsGetSection(pfsData, "Thresholds", 1);
+            #region Thresholds                  
+            IntPtr pfsThresholds = PfsGetSection(pfsData, "Thresholds", 1);
 
-            _ReadThresholds(pfsThersholds, "Hazard");
-            _ReadThresholds(pfsThersholds, "Velocity");
-            _ReadThresholds(pfsThersholds, "Depth");
-            _ReadThresholds(pfsThersholds, "Surface");
+            _ReadThresholds(pfsThresholds, "Hazard");
+            _ReadThresholds(pfsThresholds, "Velocity");
+            _ReadThresholds(pfsThresholds, "Depth");
+            _ReadThresholds(pfsThresholds, "Surface");
             #endregion
            
             #endregion
@@ -302,17 +302,17 @@ namespace LANNOLOR.HazardMapping.Engine
 
         private void _ReadThresholds(IntPtr pfsTabular, string analysisName)
         {
-            //first index of this._treshoalds
+            //first index of this._thresholds
             int index = _ThresholdsIndex(analysisName);
             float v = 0.00001f;
             v = PfsReadParam<float>(pfsTabular, string.Format("{0}_start", analysisName), 1, 1, v);  
-            _treshoalds[index, 0] = v;
+            _thresholds[index, 0] = v;
 
             v = PfsReadParam<float>(pfsTabular, string.Format("{0}_peak", analysisName), 1, 1, v);
-            _treshoalds[index, 1] = v;
+            _thresholds[index, 1] = v;
 
             v = PfsReadParam<float>(pfsTabular, string.Format("{0}_duration", analysisName), 1, 1, v);
-            _treshoalds[index, 2] = v;
+            _thresholds[index, 2] = v;
 
         }
 

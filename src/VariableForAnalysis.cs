@@ -52,9 +52,9 @@ namespace LANNOLOR.HazardMapping.Engine
         private bool _processMax = false;
         private bool _processTimeToStart = false;
         private LANNOLOR.Generic.MikeZero.eumQuantity _variableEumQuality = LANNOLOR.Generic.MikeZero.eumQuantity.UnDefined;
-        private float _startTreshold = 1e-06f;
-        private float _peakTreshold = 1e-06f;
-        private float _durationTreshold = 1e-06f;
+        private float _startThreshold = 1e-06f;
+        private float _peakThreshold = 1e-06f;
+        private float _durationThreshold = 1e-06f;
         private string _name = "Hazard";
         private HazardComputationFormula _hazardFormula;
         private int _firstStaticItemIndex = -1;
@@ -153,22 +153,22 @@ namespace LANNOLOR.HazardMapping.Engine
             set { _name = value; }
         }
 
-        public float StartTreshold
+        public float StartThreshold
         {
-            get { return _startTreshold; }
-            set { _startTreshold = value; }
+            get { return _startThreshold; }
+            set { _startThreshold = value; }
         }
 
-        public float PeakTreshold
+        public float PeakThreshold
         {
-            get { return _peakTreshold; }
-            set { _peakTreshold = value; }
+            get { return _peakThreshold; }
+            set { _peakThreshold = value; }
         }
 
-        public float DurationTreshold
+        public float DurationThreshold
         {
-            get { return _durationTreshold; }
-            set { _durationTreshold = value; }
+            get { return _durationThreshold; }
+            set { _durationThreshold = value; }
         }
 
         public bool ProcessMin
@@ -236,13 +236,13 @@ namespace LANNOLOR.HazardMapping.Engine
             {
                 if (_currentValue[i] != this.NoValue)
                 {
-                    if (_processTimeToPeak && (_currentValue[i] > (_maxValue[i] + PeakTreshold)))
+                    if (_processTimeToPeak && (_currentValue[i] > (_maxValue[i] + PeakThreshold)))
                     {
                         _timeToPeak[i] = timeFromStart;
                     }
                     if (_processTimeToStart && float.IsNaN(_timeToStart[i]))
                     {
-                        if ((!float.IsPositiveInfinity(_minValue[i]) && (_currentValue[i] > (_minValue[i] + StartTreshold)))
+                        if ((!float.IsPositiveInfinity(_minValue[i]) && (_currentValue[i] > (_minValue[i] + StartThreshold)))
                             || (float.IsPositiveInfinity(_minValue[i]) && (timeFromStart > 0)))
                         {
                             _timeToStart[i] = timeFromStart;
@@ -250,7 +250,7 @@ namespace LANNOLOR.HazardMapping.Engine
                     }
                     if (_processDuration)
                     {
-                        if (_currentValue[i] > DurationTreshold)
+                        if (_currentValue[i] > DurationThreshold)
                         {
                             if (float.IsNaN(_duration[i]))
                                 _duration[i] = (float)timestep;
@@ -260,10 +260,10 @@ namespace LANNOLOR.HazardMapping.Engine
                     }
 
                     if (_processMax||_processTimeToPeak)
-                        if (_currentValue[i] > (_maxValue[i] + PeakTreshold))
+                        if (_currentValue[i] > (_maxValue[i] + PeakThreshold))
                             _maxValue[i] = _currentValue[i];
                     if (_processMin || _processTimeToStart || _processDuration)
-                        if (_currentValue[i] < (_minValue[i] - StartTreshold))
+                        if (_currentValue[i] < (_minValue[i] - StartThreshold))
                             _minValue[i] = _currentValue[i];
                 }
             }

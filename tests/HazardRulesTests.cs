@@ -44,7 +44,7 @@ namespace LANNOLOR.FloodMapping.Engine.Tests
             const float noValue = -99f;
             VariableForAnalysis variable = new VariableForAnalysis(true, true, true, true, true, true)
             {
-                NoValue = noValue, StartTreshold = 0.3f, PeakTreshold = 0.01f, DurationTreshold = 1f
+                NoValue = noValue, StartThreshold = 0.3f, PeakThreshold = 0.01f, DurationThreshold = 1f
             };
             variable.DataSize = 1;
             float[] values = { 0.5f, 0.7f, 0.9f, 2f, 2.005f, noValue, 0.1f };

@@ -29,7 +29,7 @@ namespace LANNOLOR.FloodMapping.Engine.Tests
                 Assert.Equal(1, inputPfs.ResultItem);
                 Assert.True(inputPfs.IsGridBasedResult);
                 Assert.Equal(HazardComputationMethod.Tabular, inputPfs.ComputationMethod);
-                Assert.Equal(new float[,] { { 0.01f, 0.01f, 1.5f }, { 0.01f, 0.01f, 0.5f }, { 0.01f, 0.01f, 0.1f }, { 0.01f, 0.01f, 0.01f } }, inputPfs.Treshoalds);
+                Assert.Equal(new float[,] { { 0.01f, 0.01f, 1.5f }, { 0.01f, 0.01f, 0.5f }, { 0.01f, 0.01f, 0.1f }, { 0.01f, 0.01f, 0.01f } }, inputPfs.Thresholds);
                 Assert.Equal(new bool[,] {
                     { true, false, true, true, false, true },
                     { true, false, true, false, false, false },
