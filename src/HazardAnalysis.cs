@@ -130,12 +130,12 @@ namespace LANNOLOR.HazardMapping.Engine
                 depth.DataSize = waterDepth.Data.Length;
                 surface.DataSize = waterDepth.Data.Length;
                 if (_velocityIndex < 0)
-                    velocity.VariableEumQuality = (input.ItemInfo[_velocityUIndex] as IDfsSimpleItemInfo).Quantity;
+                    velocity.VariableEumQuantity = (input.ItemInfo[_velocityUIndex] as IDfsSimpleItemInfo).Quantity;
                 else
-                    velocity.VariableEumQuality = (input.ItemInfo[_velocityIndex] as IDfsSimpleItemInfo).Quantity;
+                    velocity.VariableEumQuantity = (input.ItemInfo[_velocityIndex] as IDfsSimpleItemInfo).Quantity;
                 if (surface.IsProcessed)
-                    surface.VariableEumQuality = (input.ItemInfo[_surfaceElevationIndex] as IDfsSimpleItemInfo).Quantity;
-                depth.VariableEumQuality = (input.ItemInfo[_waterDepthIndex] as IDfsSimpleItemInfo).Quantity;
+                    surface.VariableEumQuantity = (input.ItemInfo[_surfaceElevationIndex] as IDfsSimpleItemInfo).Quantity;
+                depth.VariableEumQuantity = (input.ItemInfo[_waterDepthIndex] as IDfsSimpleItemInfo).Quantity;
                 Dfs2Builder builder = Dfs2Builder.Create("Hazardmaps Dynamic", "FloodTool", 0);
                 builder.SetDataType(1);
                 builder.DeleteValueFloat = input.FileInfo.DeleteValueFloat;
@@ -331,11 +331,11 @@ namespace LANNOLOR.HazardMapping.Engine
                 hazard.NoValue = input.DeleteValueFloat;
                 depth.DataSize = input.NumberOfElements;
                 if (hazard.IsProcessed || velocity.IsProcessed)
-                    velocity.VariableEumQuality = (input.ItemInfo[_velocityIndex] as IDfsSimpleItemInfo).Quantity;
+                    velocity.VariableEumQuantity = (input.ItemInfo[_velocityIndex] as IDfsSimpleItemInfo).Quantity;
                 if (surface.IsProcessed)
-                    surface.VariableEumQuality = (input.ItemInfo[_surfaceElevationIndex] as IDfsSimpleItemInfo).Quantity;
+                    surface.VariableEumQuantity = (input.ItemInfo[_surfaceElevationIndex] as IDfsSimpleItemInfo).Quantity;
                 if (hazard.IsProcessed || depth.IsProcessed || _waterDepthIndex >= 0)
-                    depth.VariableEumQuality = (input.ItemInfo[_waterDepthIndex] as IDfsSimpleItemInfo).Quantity;
+                    depth.VariableEumQuantity = (input.ItemInfo[_waterDepthIndex] as IDfsSimpleItemInfo).Quantity;
 
                 DfsuBuilder builder = DfsuBuilder.Create(DfsuFileType.Dfsu2D);
                 builder.SetProjection(input.Projection);
@@ -433,7 +433,7 @@ namespace LANNOLOR.HazardMapping.Engine
             variable.DynamicItemIndex = index;
             if (variable.ProcessDynamic)
             {
-                builder.AddDynamicItem(variable.Name, variable.VariableEumQuality, DfsSimpleType.Float, DataValueType.Instantaneous);
+                builder.AddDynamicItem(variable.Name, variable.VariableEumQuantity, DfsSimpleType.Float, DataValueType.Instantaneous);
                 lastIndex++;
             }
             return lastIndex;
@@ -444,7 +444,7 @@ namespace LANNOLOR.HazardMapping.Engine
             variable.DynamicItemIndex = index;
             if (variable.ProcessDynamic)
             {
-                builder.AddDynamicItem(variable.Name, variable.VariableEumQuality);
+                builder.AddDynamicItem(variable.Name, variable.VariableEumQuantity);
                 lastIndex++;
             }
             return lastIndex;
@@ -455,12 +455,12 @@ namespace LANNOLOR.HazardMapping.Engine
             variable.FirstStaticItemIndex = firstStatic;
             if (variable.ProcessMax)
             {
-                builder.AddDynamicItem(variable.Name + " Max", variable.VariableEumQuality, DfsSimpleType.Float, DataValueType.Instantaneous);
+                builder.AddDynamicItem(variable.Name + " Max", variable.VariableEumQuantity, DfsSimpleType.Float, DataValueType.Instantaneous);
                 lastIndex++;
             }
             if (variable.ProcessMin)
             {
-                builder.AddDynamicItem(variable.Name + " Min", variable.VariableEumQuality, DfsSimpleType.Float, DataValueType.Instantaneous);
+                builder.AddDynamicItem(variable.Name + " Min", variable.VariableEumQuantity, DfsSimpleType.Float, DataValueType.Instantaneous);
                 lastIndex++;
             }
             eumQuantity seconds = new eumQuantity(eumItem.eumITime, eumUnit.eumUhour);
@@ -488,12 +488,12 @@ namespace LANNOLOR.HazardMapping.Engine
             eumQuantity seconds = new eumQuantity(eumItem.eumITime, eumUnit.eumUhour);
             if (variable.ProcessMax)
             {
-                builder.AddDynamicItem(variable.Name + " Max", variable.VariableEumQuality);
+                builder.AddDynamicItem(variable.Name + " Max", variable.VariableEumQuantity);
                 lastIndex++;
             }
             if (variable.ProcessMin)
             {
-                builder.AddDynamicItem(variable.Name + " Min", variable.VariableEumQuality);
+                builder.AddDynamicItem(variable.Name + " Min", variable.VariableEumQuantity);
                 lastIndex++;
             }
             if (variable.ProcessTimeToPeak)

@@ -51,7 +51,7 @@ namespace LANNOLOR.HazardMapping.Engine
         private bool _processTimeToPeak = false;
         private bool _processMax = false;
         private bool _processTimeToStart = false;
-        private LANNOLOR.Generic.MikeZero.eumQuantity _variableEumQuality = LANNOLOR.Generic.MikeZero.eumQuantity.UnDefined;
+        private LANNOLOR.Generic.MikeZero.eumQuantity _variableEumQuantity = LANNOLOR.Generic.MikeZero.eumQuantity.UnDefined;
         private float _startThreshold = 1e-06f;
         private float _peakThreshold = 1e-06f;
         private float _durationThreshold = 1e-06f;
@@ -74,10 +74,10 @@ namespace LANNOLOR.HazardMapping.Engine
             get { return _hazardFormula; }
         }
 
-        public LANNOLOR.Generic.MikeZero.eumQuantity VariableEumQuality
+        public LANNOLOR.Generic.MikeZero.eumQuantity VariableEumQuantity
         {
-            get { return _variableEumQuality; }
-            set { _variableEumQuality = value; }
+            get { return _variableEumQuantity; }
+            set { _variableEumQuantity = value; }
         }
 
 
