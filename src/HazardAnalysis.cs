@@ -101,7 +101,7 @@ namespace LANNOLOR.HazardMapping.Engine
                 Dfs2File staticOutput = null;
                 _SetIndexes(input);
                 if (_waterDepthIndex < 0)
-                    throw new Exception(Engine.Properties.Resources.Error_water_depth);
+                    throw new Exception(Resources.Error_water_depth);
                 IDfsItemData waterDepth = input.ReadItemTimeStep(_waterDepthIndex + 1, 0);
                 IDfsItemData velocities = null;
                 IDfsItemData velocitiesU = null;
@@ -114,7 +114,7 @@ namespace LANNOLOR.HazardMapping.Engine
                     velocitiesV = input.ReadItemTimeStep(_velocityVIndex + 1, 0);
                 }
                 if(_velocityIndex < 0 && (_velocityUIndex < 0 || _velocityVIndex < 0))
-                    throw new Exception(Engine.Properties.Resources.Error_velocity);
+                    throw new Exception(Resources.Error_velocity);
 
                 IDfsItemData surfaceElevations = null;
                 if (surface.IsProcessed)

@@ -28,12 +28,12 @@ namespace LANNOLOR.HazardMapping.Engine
     public class LogToFile : ILog
     {
         public string FileName { get; private set; }
-        public System.Text.StringBuilder builder { get; private set; }
+        public StringBuilder builder { get; private set; }
 
         public LogToFile(string fileName)
         {
             FileName = fileName;
-            builder = new System.Text.StringBuilder();
+            builder = new StringBuilder();
         }
 
         public void Log(object sender, LogEventArgs e)

@@ -192,9 +192,7 @@ namespace LANNOLOR.HazardMapping.Engine
             if (ComputationMethod == HazardComputationMethod.Italy)
             {
                 IntPtr pfsItaly = PfsGetSection(pfsData, "Italy_Method", 1);
-                float fac = 0;
-                fac = PfsReadParam<float>(pfsItaly, "Fac", 1, 1, fac);
-                Fac =fac;
+                Fac = PfsReadParam<float>(pfsItaly, "Fac", 1, 1, 0);
             }
             #endregion
 
@@ -226,9 +224,7 @@ namespace LANNOLOR.HazardMapping.Engine
                 IntPtr pfsMethod = PfsGetSection(pfsData, "UK_Method", 1);
 
                 #region multi-selectabe option
-                float v = .5f;
-                v = PfsReadParam<float>(pfsMethod, "n", 1, 1, v);
-                UK_n_value=v;
+                UK_n_value = PfsReadParam<float>(pfsMethod, "n", 1, 1, .5f);
 
                 #region LandUse
                 string str = string.Empty;

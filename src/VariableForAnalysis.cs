@@ -281,8 +281,7 @@ namespace LANNOLOR.HazardMapping.Engine
                     _currentValue[i] = NoValue;
                 else
                 {
-                    float hazard = this.HazardFormula.GetHazard(vVel, vDepth);
-                    _currentValue[i] = hazard;
+                    _currentValue[i] = this.HazardFormula.GetHazard(vVel, vDepth);
                 }
             }
         }
